@@ -1,0 +1,8 @@
+namespace DrataLix
+{
+    public static class Constants
+    {
+        public static readonly string DOWNLOAD_URL = "https://packages.example/downloads/pxpm.exe";
+        public static readonly string VERSION_URL = "https://packages.example/downloads/version";
+    }
+}
