@@ -49,6 +49,8 @@ namespace DrataLix
 
                 MessageBox.Show("Successfully uninstalled!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
+
+            installButton.Enabled = true;
         }
 
         private async void installButton_Click(object sender, EventArgs e)

@@ -171,7 +171,7 @@ namespace DrataLix.Tests
         }
 
         [Fact]
-        public void UninstallAfterInstallLeavesNothingBehind()
+        public void UninstallRemovesWhatInstallAddedAndKeepsOtherFiles()
         {
             using (var form = LoadedForm())
             {
@@ -184,6 +184,17 @@ namespace DrataLix.Tests
             Assert.Null(Registry.CurrentUser.OpenSubKey(AppKey));
             Assert.Null(Registry.CurrentUser.OpenSubKey(EntryKey));
             Assert.False(File.Exists(AppDataCopy));
+
+            // Installed into a folder that already holds the user's files.
+            Directory.CreateDirectory(installFolder);
+            File.WriteAllText(Path.Combine(installFolder, "notes.txt"), "");
+            using (var form = LoadedForm())
+            {
+                InstallThroughForm(form);
+            }
+
+            Assert.True(Await(UninstallHelper.UninstallAsync()));
+            Assert.Equal(new[] { Path.Combine(installFolder, "notes.txt") }, Directory.GetFileSystemEntries(installFolder));
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace DrataLix.Helpers
 
                     string originalPath = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine) ?? "";
 
-                    if (!originalPath.Contains(installationDirectory))
+                    if (Array.IndexOf(originalPath.Split(';'), installationDirectory) < 0)
                     {
                         Environment.SetEnvironmentVariable("PATH", originalPath + ";" + installationDirectory, EnvironmentVariableTarget.Machine);
                     }

@@ -109,7 +109,12 @@ namespace DrataLix.Helpers
             {
                 await Task.Run(() =>
                 {
-                    Directory.Delete(directory, true);
+                    File.Delete(installationPath);
+
+                    if (Directory.GetFileSystemEntries(directory).Length == 0)
+                    {
+                        Directory.Delete(directory);
+                    }
                 });
 
                 return true;
@@ -128,9 +133,11 @@ namespace DrataLix.Helpers
                 string installationPath = InstallationHelper.GetInstallationDirectoryFromRegistery();
                 string userPathVariable = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine) ?? "";
 
-                if (userPathVariable.Contains(installationPath))
+                string[] pathEntries = userPathVariable.Split(';');
+
+                if (Array.IndexOf(pathEntries, installationPath) >= 0)
                 {
-                    string newPath = userPathVariable.Replace(installationPath, string.Empty);
+                    string newPath = string.Join(";", Array.FindAll(pathEntries, entry => entry != installationPath));
 
                     Environment.SetEnvironmentVariable("PATH", newPath, EnvironmentVariableTarget.Machine);
                 }
