@@ -22,7 +22,7 @@ namespace DrataLix
             this.exitButton = new System.Windows.Forms.Button();
             this.installButton = new System.Windows.Forms.Button();
             this.installProgressBar = new System.Windows.Forms.ProgressBar();
-            this.label1 = new System.Windows.Forms.Label();
+            this.installLocationLabel = new System.Windows.Forms.Label();
             this.installLocationTextbox = new System.Windows.Forms.TextBox();
             this.browseInstallLocationButton = new System.Windows.Forms.Button();
             this.installGroupBox.SuspendLayout();
@@ -74,15 +74,15 @@ namespace DrataLix
             this.installProgressBar.Size = new System.Drawing.Size(405, 19);
             this.installProgressBar.TabIndex = 0;
             // 
-            // label1
+            // installLocationLabel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(7, 7);
-            this.label1.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(100, 13);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "Installation location:";
+            this.installLocationLabel.AutoSize = true;
+            this.installLocationLabel.Location = new System.Drawing.Point(7, 7);
+            this.installLocationLabel.Margin = new System.Windows.Forms.Padding(2, 0, 2, 0);
+            this.installLocationLabel.Name = "installLocationLabel";
+            this.installLocationLabel.Size = new System.Drawing.Size(100, 13);
+            this.installLocationLabel.TabIndex = 1;
+            this.installLocationLabel.Text = "Installation location:";
             // 
             // installLocationTextbox
             // 
@@ -111,7 +111,7 @@ namespace DrataLix
             this.ClientSize = new System.Drawing.Size(423, 132);
             this.Controls.Add(this.browseInstallLocationButton);
             this.Controls.Add(this.installLocationTextbox);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.installLocationLabel);
             this.Controls.Add(this.installGroupBox);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(2);
@@ -130,7 +130,7 @@ namespace DrataLix
         private System.Windows.Forms.ProgressBar installProgressBar;
         private System.Windows.Forms.Button installButton;
         private System.Windows.Forms.Button exitButton;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label installLocationLabel;
         private System.Windows.Forms.TextBox installLocationTextbox;
         private System.Windows.Forms.Button browseInstallLocationButton;
     }
