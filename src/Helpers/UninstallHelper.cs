@@ -130,14 +130,14 @@ namespace DrataLix.Helpers
         {
             try
             {
-                string installationPath = InstallationHelper.GetInstallationDirectoryFromRegistery();
-                string userPathVariable = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine) ?? "";
+                string installationDirectory = InstallationHelper.GetInstallationDirectoryFromRegistery();
+                string machinePathVariable = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine) ?? "";
 
-                string[] pathEntries = userPathVariable.Split(';');
+                string[] pathEntries = machinePathVariable.Split(';');
 
-                if (Array.IndexOf(pathEntries, installationPath) >= 0)
+                if (Array.IndexOf(pathEntries, installationDirectory) >= 0)
                 {
-                    string newPath = string.Join(";", Array.FindAll(pathEntries, entry => entry != installationPath));
+                    string newPath = string.Join(";", Array.FindAll(pathEntries, entry => entry != installationDirectory));
 
                     Environment.SetEnvironmentVariable("PATH", newPath, EnvironmentVariableTarget.Machine);
                 }
