@@ -95,7 +95,7 @@ namespace DrataLix
         {
             Version latestVersion = await InstallationHelper.GetLatestVersion();
 
-            if (latestVersion != null && latestVersion.ToString() != "" && latestVersion.ToString() != string.Empty)
+            if (latestVersion != null && latestVersion.ToString() != "")
             {
                 var modeString = isInstalled ? "Repair/update" : "Install";
                 installGroupBox.Text = $"{modeString} (Latest version: {latestVersion})";
